@@ -114,8 +114,7 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.PowUnit == SharedVariables.PowerUnit.uW)
                 {
                     // Values under 1 mW are scaled to µW with no decimals. For example, 0.25
-                    // becomes "250" with the unit label "uW". The unit label is only changed in uW
-                    // mode.
+                    // becomes "250" with the unit label "uW". In dBm mode the label is "dBm".
                     if (tempdata < 1 && tempdata > -1)
                     {
                         lb_PowerUnit.Content = "uW";
@@ -129,6 +128,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit.Content = "dBm";
                     tb_Power.Text = tempdata.ToString("0.00");
                 }
             }

@@ -103,7 +103,7 @@ namespace TORLATIX.UserControls
                 {
                     // Below 1 in magnitude, the value is shown in µW by multiplying by 1000.
                     // Example: 0.25 is shown as "250" uW, while 1.5 is shown as "1.50" mW. In dB
-                    // mode the unit label is not changed here.
+                    // mode the unit label is "dBm".
                     if (displayPow[0] < 1 && displayPow[0] > -1)
                     {
                         lb_PowerUnit1.Content = "uW";
@@ -117,6 +117,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit1.Content = "dBm";
                     tb_Power1.Text = (displayPow[0]).ToString("0.00");
                 }
             }
@@ -142,6 +143,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit2.Content = "dBm";
                     tb_Power2.Text = (displayPow[1]).ToString("0.00");
                 }
             }
@@ -167,6 +169,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit3.Content = "dBm";
                     tb_Power3.Text = (displayPow[2]).ToString("0.00");
                 }
             }
@@ -192,6 +195,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit4.Content = "dBm";
                     tb_Power4.Text = (displayPow[3]).ToString("0.00");
                 }
             }

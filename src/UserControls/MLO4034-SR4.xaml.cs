@@ -129,8 +129,8 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.PowUnit == SharedVariables.PowerUnit.uW)
                 {
                     // Values below 1 are shown ×1000 under a "uW" label, and larger values under
-                    // "mW". For example, 0.25 is shown as "250" uW and 2.5 as "2.50" mW. The unit
-                    // label is changed only in this branch.
+                    // "mW". For example, 0.25 is shown as "250" uW and 2.5 as "2.50" mW. In dBm
+                    // mode the label is "dBm".
                     if (displayValue[0] < 1 && displayValue[0] > -1)
                     {
                         lb_PowerUnit1.Content = "uW";
@@ -144,6 +144,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit1.Content = "dBm";
                     tb_Power1.Text = displayValue[0].ToString("0.00");
                 }
             }
@@ -170,6 +171,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit2.Content = "dBm";
                     tb_Power2.Text = displayValue[1].ToString("0.00");
                 }
             }
@@ -196,6 +198,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit3.Content = "dBm";
                     tb_Power3.Text = displayValue[2].ToString("0.00");
                 }
             }
@@ -222,6 +225,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit4.Content = "dBm";
                     tb_Power4.Text = displayValue[3].ToString("0.00");
                 }
             }

@@ -114,6 +114,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
+                    lb_PowerUnit.Content = "dBm";
                     tb_Power.Text = pow.ToString("0.00");
                 }
 

@@ -126,7 +126,7 @@ namespace TORLATIX.UserControls
                 }
                 else
                 {
-                    // This branch leaves lb_PowerUnit as it was.
+                    lb_PowerUnit.Content = "dBm";
                     tb_Power.Text = Power.ToString("0.00");
                 }
             }
