@@ -846,10 +846,9 @@ namespace TORLATIX.UserControls
                     x += stepSize;
                 }
 
-                // This evaluates a quartic with no constant term, using the same four coefficients
-                // shifted one power up. For example, with a=0, b=0, c=0 and d=0.01, x=1000 gives
-                // yCheck=10.
-                yCheck = a * Math.Pow(x, 4) + b * Math.Pow(x, 3) + c * Math.Pow(x, 2) + d * x;
+                // The same cubic that ReadAttenuation evaluates. For example, with a=0, b=0,
+                // c=0.01 and d=0, x=1000 gives yCheck=10.
+                yCheck = a * Math.Pow(x, 3) + b * Math.Pow(x, 2) + c * x + d;
                 iteration++;
 
             } while (Math.Abs(yCheck - y) >= 0.01 && iteration < 20);
