@@ -227,10 +227,7 @@ namespace TORLATIX.UserControls
 
                     sharedvariables.wrapper.ReadSwicthSelect_2x2(i, ref t);
                     sharedvariables.ML4034_Status.Switch2x2Status[i] = t;
-                    // The 1x4 switch position is read once per channel index, and each read
-                    // overwrites the previous one. Switch4x1Status ends up holding the value read
-                    // with index 3.
-                    sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(i, ref t);
+                    sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref t);
                     sharedvariables.ML4034_Status.Switch4x1Status = t;
 
 

@@ -259,7 +259,7 @@ namespace TORLATIX.UserControls
                     ReadAttenuation(i, ref sharedvariables.ML4034_Status.Attenuation[i]);
                     sharedvariables.wrapper.ReadSwicthSelect_2x2(i, ref tmp);
                     sharedvariables.ML4034_Status.Switch2x2Status[i] = tmp;
-                    sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(i, ref tmp);
+                    sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref tmp);
                     sharedvariables.ML4034_Status.Switch4x1Status = tmp;
                 }
                 this.RefreshDisplay();
