@@ -7,7 +7,7 @@ using TORLATIX.app_code;
 namespace OpticalBox.Tests
 {
     /// <summary>
-    /// Points the program's DllImport name (\lib\x64\OpticalBox_API.dll) at the stand-in from
+    /// Points the program's DllImport name (lib\x64\OpticalBox_API.dll) at the stand-in from
     /// stubs/, which the test build puts beside the tests.
     /// </summary>
     static class OpticalBoxApiStub

@@ -11,7 +11,7 @@ namespace TORLATIX.app_code
         /// <summary>
         /// introduce The path of dynamic link library
         /// </summary>
-        public const string dllPath = @"\lib\x64\OpticalBox_API.dll";
+        public const string dllPath = @"lib\x64\OpticalBox_API.dll";
         /// <summary>
         /// presentation of the prefix in Visual Studio
         /// </summary>
@@ -30,7 +30,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="ip">TCP/IP Address,like 192.168.1.115</param>
         /// <returns>the optical box result num,1~254 dedicated,if 255 Connect all</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIConnect")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIConnect")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool apiConnect(byte instance, string ip);
 
@@ -39,7 +39,7 @@ namespace TORLATIX.app_code
         /// </summary>
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIDisconnect")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIDisconnect")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool apiDisconnect(byte instance);
 
@@ -48,7 +48,7 @@ namespace TORLATIX.app_code
         /// </summary>
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <returns>Board ID</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadBoardID")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadBoardID")]
         public static extern int apiReadBoardID(byte instance);
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace TORLATIX.app_code
         /// </summary>
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <returns>the Board SN</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadBoardSN")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadBoardSN")]
         public static extern int apiReadBoardSN(byte instance);
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace TORLATIX.app_code
         /// <param name="SN"></param>
         /// <param name="SNVersion"></param>
         /// <returns>Read result</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSerialNumber")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSerialNumber")]
         public static extern int apiReadSerialNumber(byte instance, ref ulong SN, ref int SNVersion);
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="boardSN">Board SN Value</param>
         /// <returns>error message</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteBoardSN")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteBoardSN")]
         public static extern int apiWriteBoardSN(byte instance, int boardSN);
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace TORLATIX.app_code
         /// </summary>
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <returns>the Firmware Revision</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadFirmwareRevision")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadFirmwareRevision")]
         public static extern double apiReadFirmwareRevision(byte instance);
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace TORLATIX.app_code
         /// <param name="Reg">the optical box Register.if =10 Optoelectronic switch U15.=11 Optoelectronic switch U15.=12 Optoelectronic switch U26.=16 Optoelectronic switch U04.=17 Optoelectronic switch U01.</param>
         /// <param name="Data">Write for the value need be written in</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIAccessBoardRegister")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIAccessBoardRegister")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool apiAccessBoardRegister(byte instance, byte Read_Write, ushort Index, ushort Reg, ref ushort Data);
 
@@ -105,7 +105,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="index">0 board temperature,1 VOA Solenoid temperature,2 WSS Light switch temperature,3 Optical switch temperature.</param>
         /// <returns>The value reading temperature back</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APITempRead")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APITempRead")]
         public static extern double apiReadTemperature(byte instance, int index);
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace TORLATIX.app_code
         /// <param name="Address">Need to write the address.VOA:1024.LIGHT_SWITCH:64.U15:0.U15:1.U26:2.U04:32.U01:33.</param>
         /// <param name="Data">Write the value of the specified address</param>
         /// <returns>returns the value reading EEPROM at Address</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteEEPROMAddress")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteEEPROMAddress")]
         public static extern double apiWriteEEPROMAddress(byte instance, ushort index, int Address, double Data);
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace TORLATIX.app_code
         /// <param name="Address">Need to read the address.VOA:1024.LIGHT_SWITCH:64.U15:0.U15:1.U26:2.U04:32.U01:33.</param>
         /// <param name="Data">Write in the value reading</param>
         /// <returns>the value EEPROM at Address</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIMonitor")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIMonitor")]
         public static extern double apiMonitorEEPROM(byte instance, ushort index, int Address, ref double Data);
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U15,11 Optoelectronic switch U15,12 Optoelectronic switch U26</param>
         /// <param name="StatusData">Status Data value=0,1,2,3</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_2x2")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_2x2")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APISwicthSelect_2x2(byte instance, ushort index, ushort StatusData);
 
@@ -148,7 +148,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U04,11 Optoelectronic switch U01</param>
         /// <param name="StatusData">Status Data value from 0x0~0x003f</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_MEMS_1x4")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_MEMS_1x4")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APISwicthSelect_MEMS_1x4(byte instance, ushort index, ushort StatusData);
 
@@ -159,7 +159,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U04,11 Optoelectronic switch U01</param>
         /// <param name="StatusData">Status Data value from 0x0~0x003f</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_LBMM_1x4")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISwicthSelect_LBMM_1x4")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APISwicthSelect_LBMM_1x4(byte instance, ushort index, ushort StatusData);
 
@@ -170,7 +170,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U15,11 Optoelectronic switch U15,12 Optoelectronic switch U26</param>
         /// <param name="StatusData">Status Data from 0x0000~0xfbff  bit0:SW1 COM-1</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_2x2")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_2x2")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadSwicthSelect_2x2(byte instance, ushort index, ref ushort StatusData);
 
@@ -181,7 +181,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U04,11 Optoelectronic switch U04</param>
         /// <param name="StatusData">Status Data  from 0x0~0x003f;bit0:COM-1-SW0  bit1:COM-1-SW1   bit2:COM-1-SW2  bit3:COM-1-SW3  bit4:COM-1-SW4  bit5:COM-1-SW5</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_MEMS_1x4")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_MEMS_1x4")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadSwicthSelect_MEMS_1x4(byte instance, ushort index, ref ushort StatusData);
 
@@ -192,7 +192,7 @@ namespace TORLATIX.app_code
         /// <param name="index">optical switch register 10 Optoelectronic switch U04,11 Optoelectronic switch U04</param>
         /// <param name="StatusData">Status Data value from 0x0~0x003f</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_LBMM_1x4")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadSwicthSelect_LBMM_1x4")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadSwicthSelect_LBMM_1x4(byte instance, ushort index, ref ushort StatusData);
 
@@ -203,7 +203,7 @@ namespace TORLATIX.app_code
         /// <param name="index">0 Board input,1 Board output,2 VOA input,3 VOA output,4 WSS input,5  WSS output,6 Optical switch input,7  Optical switch output.</param>
         /// <param name="power">The value Reading power. 10000 : -100.00~100.00dBm</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadOpticalPower")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadOpticalPower")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadOpticalPower(byte instance, ushort index, ref ushort power);
 
@@ -214,7 +214,7 @@ namespace TORLATIX.app_code
         /// <param name="index">0 VOA-Attenuation,1 WSS-LaserChannel,2 WSS Bandwidth,3 WSS Bandwidth Center Frequency,4 WSS-Start Frequency,5  WSS–End Frequency</param>
         /// <param name="attenuation">Value range is 0 ~ 4095.mean 0.00~40.95dB.10 will mean 0.1dB of attenuation</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISetVOAAttenuation")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APISetVOAAttenuation")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APISetVOAAttenuation(byte instance, ushort index, ushort attenuation);
 
@@ -225,7 +225,7 @@ namespace TORLATIX.app_code
         /// <param name="index">0 VOA-attenuation</param>
         /// <param name="attenuation">Attenuation's reading back.mean 0.00~40.95dB.10 will mean 0.1dB</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadVOAAttenuation")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadVOAAttenuation")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadVOAAttenuation(byte instance, ushort index, ref ushort attenuation);
 
@@ -235,7 +235,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="Type">the Type reading in EEPROM .</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadTypeFromEEPROM")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadTypeFromEEPROM")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadTypeFromEEPROM(byte instance, ref ushort Type);
 
@@ -245,7 +245,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="Type">Temperature type value to be written optical switch system identifies the.0-PTAP1912NC11R2.1-PTAP1912NC9R2</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteTypeToEEPROM")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteTypeToEEPROM")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIWriteTypeToEEPROM(byte instance, ushort Type);
 
@@ -256,7 +256,7 @@ namespace TORLATIX.app_code
         /// <param name="index">VOA ,must be 0,expansion for other function</param>
         /// <param name="VOACalib">Two groups of power deviations of the input and output of the VOA.eg:VOACalib[0]=-0.2,VOACalib[1]=0.3,Mean adjacent intermediate point offset by 0.2 and 0.3 dBm.only support 21 dim</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteVOACalibration")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteVOACalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIWriteVOACalibration(byte instance, ushort index, double[] VOACalib);
 
@@ -267,7 +267,7 @@ namespace TORLATIX.app_code
         /// <param name="index">VOA ,must be 0,expansion for other function</param>
         /// <param name="VOACalib">Two groups of power deviations of the input and output of the VOA.eg:VOACalib[0]=-0.2,VOACalib[1]=0.3,Mean adjacent intermediate point offset by 0.2 and 0.3 dBm.only support 21 dim</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadVOACalibration")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadVOACalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadVOACalibration(byte instance, ushort index, double[] VOACalib);
 
@@ -278,7 +278,7 @@ namespace TORLATIX.app_code
         /// <param name="index">expansion for other function</param>
         /// <param name="TAPCalib">the TAP Calibration value</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteTAPCalibration")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIWriteTAPCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIWriteTAPCalibration(byte instance, ushort index, double TAPCalib);
 
@@ -289,7 +289,7 @@ namespace TORLATIX.app_code
         /// <param name="index">expansion for other function</param>
         /// <param name="TAPCalib">the TAP Calibration value</param>
         /// <returns>true succeed ,false failure</returns>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadTAPCalibration")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIReadTAPCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIReadTAPCalibration(byte instance, ushort index, ref double TAPCalib);
 
@@ -299,7 +299,7 @@ namespace TORLATIX.app_code
         /// <param name="instance">the optical box connect num,1~254 dedicated,if 255 Connect all</param>
         /// <param name="index">if =0,control screen. if =1,control LED leaving eye</param>
         /// <param name="enable">=true,Light screen backlight or LED leaving eye.false,turn off　the screen　backlight　or　LED leaving eye</param>
-        [DllImportAttribute(@"\lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIScreenControl")]
+        [DllImportAttribute(@"lib\x64\OpticalBox_API.dll", EntryPoint = prefix + "APIScreenControl")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool APIScreenControl(byte instance, ushort index, bool enable);
 
