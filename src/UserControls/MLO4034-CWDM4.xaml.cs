@@ -289,9 +289,9 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.ConnectionStatus)
                 {
                     // Re-parses the textbox, so the value sent to SetAttenuation is the text shown
-                    // in dB.
-                    float.TryParse(tb_Attenuation.Text, out attenuation);
-                    SetAttenuation(0, attenuation);
+                    // in dB. Text that does not parse, such as an empty box, sends nothing.
+                    if (float.TryParse(tb_Attenuation.Text, out attenuation))
+                        SetAttenuation(0, attenuation);
                 }
             }
             catch

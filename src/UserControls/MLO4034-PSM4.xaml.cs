@@ -436,10 +436,11 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.ConnectionStatus)
                 {
                     // Re-parses the box text, which replaces the value from the line above. So
-                    // SetAttenuation receives the clamped number in the units typed. The empty
-                    // catch drops any failure, including a device write error.
-                    float.TryParse(tb_Attenuation1.Text, out attenuation[0]);
-                    SetAttenuation(0, attenuation[0]);
+                    // SetAttenuation receives the clamped number in the units typed. Text that does
+                    // not parse, such as an empty box, sends nothing. The empty catch drops any
+                    // failure, including a device write error.
+                    if (float.TryParse(tb_Attenuation1.Text, out attenuation[0]))
+                        SetAttenuation(0, attenuation[0]);
                 }
             }
             catch
@@ -474,8 +475,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation2.Text, out attenuation[1]);
-                    SetAttenuation(1, attenuation[1]);
+                    if (float.TryParse(tb_Attenuation2.Text, out attenuation[1]))
+                        SetAttenuation(1, attenuation[1]);
                 }
             }
             catch
@@ -510,8 +511,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation3.Text, out attenuation[2]);
-                    SetAttenuation(2, attenuation[2]);
+                    if (float.TryParse(tb_Attenuation3.Text, out attenuation[2]))
+                        SetAttenuation(2, attenuation[2]);
                 }
             }
             catch
@@ -546,8 +547,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation4.Text, out attenuation[3]);
-                    SetAttenuation(3, attenuation[3]);
+                    if (float.TryParse(tb_Attenuation4.Text, out attenuation[3]))
+                        SetAttenuation(3, attenuation[3]);
                 }
             }
             catch

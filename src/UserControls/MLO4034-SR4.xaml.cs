@@ -504,9 +504,9 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.ConnectionStatus)
                 {
                     // The value sent to the hardware is parsed again from the box text after
-                    // clamping.
-                    float.TryParse(tb_Attenuation1.Text, out attenuation[0]);
-                    SetAttenuation(0, attenuation[0]);
+                    // clamping. Text that does not parse, such as an empty box, sends nothing.
+                    if (float.TryParse(tb_Attenuation1.Text, out attenuation[0]))
+                        SetAttenuation(0, attenuation[0]);
                 }
             }
 
@@ -542,8 +542,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation2.Text, out attenuation[1]);
-                    SetAttenuation(1, attenuation[1]);
+                    if (float.TryParse(tb_Attenuation2.Text, out attenuation[1]))
+                        SetAttenuation(1, attenuation[1]);
                 }
             }
 
@@ -579,8 +579,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation3.Text, out attenuation[2]);
-                    SetAttenuation(2, attenuation[2]);
+                    if (float.TryParse(tb_Attenuation3.Text, out attenuation[2]))
+                        SetAttenuation(2, attenuation[2]);
                 }
             }
 
@@ -617,8 +617,8 @@ namespace TORLATIX.UserControls
 
                 if (sharedvariables.ConnectionStatus)
                 {
-                    float.TryParse(tb_Attenuation4.Text, out attenuation[3]);
-                    SetAttenuation(3, attenuation[3]);
+                    if (float.TryParse(tb_Attenuation4.Text, out attenuation[3]))
+                        SetAttenuation(3, attenuation[3]);
                 }
             }
 

@@ -251,9 +251,9 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.ConnectionStatus)
                 {
                     // Parses the text again, so the value sent to the hardware is the one shown in
-                    // the box.
-                    float.TryParse(tb_Attenuation.Text, out attenuation);
-                    SetAttenuation(0, attenuation);
+                    // the box. Text that does not parse, such as an empty box, sends nothing.
+                    if (float.TryParse(tb_Attenuation.Text, out attenuation))
+                        SetAttenuation(0, attenuation);
                 }
             }
             catch { }

@@ -276,8 +276,9 @@ namespace TORLATIX.UserControls
                 if (sharedvariables.ConnectionStatus)
                 {
                     // The value sent to the device is parsed again from the text as it now stands.
-                    float.TryParse(tb_Attenuation.Text, out attenuation);
-                    SetAttenuation(0, attenuation);
+                    // Text that does not parse, such as an empty box, sends nothing.
+                    if (float.TryParse(tb_Attenuation.Text, out attenuation))
+                        SetAttenuation(0, attenuation);
                 }
             }
             catch
