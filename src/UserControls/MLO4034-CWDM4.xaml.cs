@@ -151,8 +151,8 @@ namespace TORLATIX.UserControls
                 sharedvariables.wrapper.ReadTAPCalibration(0, ref sharedvariables.ML4034_Status.TAPCalibFactor[0]);
                 sharedvariables.wrapper.ReadVOACalibration(0, sharedvariables.ML4034_Status.VOACalibPoly[0]);
 
-                // The same temp variable is reused for both switch reads. If the 1x4 read fails,
-                // it still holds the 2x2 value.
+                // The same temp variable is reused for both switch reads. It is reset before each
+                // read, so a failed read stores 0.
                 UInt16 temp = 0;
                 ReadTemperatures();
                 ReadPower(0, ref sharedvariables.ML4034_Status.Power[0]);
@@ -160,6 +160,7 @@ namespace TORLATIX.UserControls
                 sharedvariables.wrapper.ReadSwicthSelect_2x2(0, ref temp);
                 sharedvariables.ML4034_Status.Switch2x2Status[0] = temp;
 
+                temp = 0;
                 sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref temp);
                 sharedvariables.ML4034_Status.Switch4x1Status = temp;
 

@@ -227,6 +227,7 @@ namespace TORLATIX.UserControls
 
                     sharedvariables.wrapper.ReadSwicthSelect_2x2(i, ref t);
                     sharedvariables.ML4034_Status.Switch2x2Status[i] = t;
+                    t = 0;
                     sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref t);
                     sharedvariables.ML4034_Status.Switch4x1Status = t;
 

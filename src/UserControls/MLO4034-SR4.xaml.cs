@@ -259,6 +259,7 @@ namespace TORLATIX.UserControls
                     ReadAttenuation(i, ref sharedvariables.ML4034_Status.Attenuation[i]);
                     sharedvariables.wrapper.ReadSwicthSelect_2x2(i, ref tmp);
                     sharedvariables.ML4034_Status.Switch2x2Status[i] = tmp;
+                    tmp = 0;
                     sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref tmp);
                     sharedvariables.ML4034_Status.Switch4x1Status = tmp;
                 }

@@ -142,9 +142,10 @@ namespace TORLATIX.UserControls
                 ReadPower(0, ref sharedvariables.ML4034_Status.Power[0]);
                 ReadAttenuation(0, ref sharedvariables.ML4034_Status.Attenuation[0]);
                 // val is reused for both switch reads, and each value is copied out before the
-                // next read.
+                // next read. It is reset before each read, so a failed read stores 0.
                 sharedvariables.wrapper.ReadSwicthSelect_2x2(0, ref val);
                 sharedvariables.ML4034_Status.Switch2x2Status[0] = val;
+                val = 0;
                 sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref val);
                 sharedvariables.ML4034_Status.Switch4x1Status = val;
                 RefreshDisplay();

@@ -157,9 +157,11 @@ namespace TORLATIX.UserControls
                 ReadAttenuation(0, ref sharedvariables.ML4034_Status.Attenuation[0]);
 
                 // switch_status is reused for the two switch reads. Each value is copied out
-                // before the next read overwrites it.
+                // before the next read overwrites it, and it is reset before each read, so a
+                // failed read stores 0.
                 sharedvariables.wrapper.ReadSwicthSelect_2x2(0, ref switch_status);
                 sharedvariables.ML4034_Status.Switch2x2Status[0] = switch_status;
+                switch_status = 0;
                 sharedvariables.wrapper.ReadSwicthSelect_MEMS_1x4(0, ref switch_status);
                 sharedvariables.ML4034_Status.Switch4x1Status = switch_status;
 
