@@ -325,7 +325,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch = !_2x2Switch;
-                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch == true ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch == true ? 0 : 1;
                 }
             }
             catch

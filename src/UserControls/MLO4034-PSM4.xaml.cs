@@ -578,9 +578,9 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[0] = !_2x2Switch[0];
-                    // The inverted mapping (1 : 0) applies to the already re-flipped flag. This
-                    // restores the same status the device had before the click.
-                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch[0] ? 1 : 0; ;
+                    // The same mapping (0 : 1) applied to the re-flipped flag restores the status
+                    // the device had before the click.
+                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch[0] ? 0 : 1; ;
                 }
             }
             catch
@@ -607,7 +607,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[1] = !_2x2Switch[1];
-                    sharedvariables.ML4034_Status.Switch2x2Status[1] = _2x2Switch[1] ? 1 : 0; 
+                    sharedvariables.ML4034_Status.Switch2x2Status[1] = _2x2Switch[1] ? 0 : 1; 
                 }
             }
             catch
@@ -634,7 +634,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[2] = !_2x2Switch[2];
-                    sharedvariables.ML4034_Status.Switch2x2Status[2] = _2x2Switch[2] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[2] = _2x2Switch[2] ? 0 : 1;
                 }
             }
             catch
@@ -661,7 +661,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[3] = !_2x2Switch[3];
-                    sharedvariables.ML4034_Status.Switch2x2Status[3] = _2x2Switch[3] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[3] = _2x2Switch[3] ? 0 : 1;
                 }
             }
             catch

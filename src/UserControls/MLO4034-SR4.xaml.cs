@@ -653,7 +653,7 @@ namespace TORLATIX.UserControls
                     // If the hardware refuses the change, the flip is undone and the picture is
                     // left as it was.
                     _2x2Switch[0] = !_2x2Switch[0];
-                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch[0] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch[0] ? 0 : 1;
                 }
             }
             catch { }
@@ -680,7 +680,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[1] = !_2x2Switch[1];
-                    sharedvariables.ML4034_Status.Switch2x2Status[1] = _2x2Switch[1] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[1] = _2x2Switch[1] ? 0 : 1;
                 }
             }
             catch { }
@@ -707,7 +707,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[2] = !_2x2Switch[2];
-                    sharedvariables.ML4034_Status.Switch2x2Status[2] = _2x2Switch[2] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[2] = _2x2Switch[2] ? 0 : 1;
                 }
             }
             catch { }
@@ -734,7 +734,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch[3] = !_2x2Switch[3];
-                    sharedvariables.ML4034_Status.Switch2x2Status[3] = _2x2Switch[3] ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[3] = _2x2Switch[3] ? 0 : 1;
                 }
             }
             catch { }

@@ -311,7 +311,7 @@ namespace TORLATIX.UserControls
                 else
                 {
                     _2x2Switch = !_2x2Switch;
-                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch ? 1 : 0;
+                    sharedvariables.ML4034_Status.Switch2x2Status[0] = _2x2Switch ? 0 : 1;
                 }
             }
             catch
