@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 
 namespace TORLATIX
@@ -7,5 +8,11 @@ namespace TORLATIX
     /// </summary>
     public partial class App : Application
     {
+        public App()
+        {
+            // The panels' attenuation boxes take digits and '.', and drop any other character, so
+            // numbers are written and parsed with '.' whatever the Windows region.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        }
     }
 }
