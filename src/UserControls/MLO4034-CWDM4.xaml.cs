@@ -285,7 +285,7 @@ namespace TORLATIX.UserControls
                         tb_Attenuation.Text = attenuation.ToString();
                     }
                 }
-                attenuation = attenuation / 0.01f;
+                attenuation = (float)Math.Round(attenuation, 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {

@@ -432,7 +432,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[0] = attenuation[0] / 0.01f;
+                attenuation[0] = (float)Math.Round(attenuation[0], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -472,7 +472,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[1] = attenuation[1] / 0.01f;
+                attenuation[1] = (float)Math.Round(attenuation[1], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -508,7 +508,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[2] = attenuation[2] / 0.01f;
+                attenuation[2] = (float)Math.Round(attenuation[2], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -544,7 +544,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[3] = attenuation[3] / 0.01f;
+                attenuation[3] = (float)Math.Round(attenuation[3], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {

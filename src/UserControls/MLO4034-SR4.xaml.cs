@@ -500,7 +500,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[0] = attenuation[0] / 0.01f;
+                attenuation[0] = (float)Math.Round(attenuation[0], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -539,7 +539,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[1] = attenuation[1] / 0.01f;
+                attenuation[1] = (float)Math.Round(attenuation[1], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -576,7 +576,7 @@ namespace TORLATIX.UserControls
                     }
                 }
 
-                attenuation[2] = attenuation[2] / 0.01f;
+                attenuation[2] = (float)Math.Round(attenuation[2], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {
@@ -614,7 +614,7 @@ namespace TORLATIX.UserControls
                 }
 
 
-                attenuation[3] = attenuation[3] / 0.01f;
+                attenuation[3] = (float)Math.Round(attenuation[3], 2);
 
                 if (sharedvariables.ConnectionStatus)
                 {

@@ -248,7 +248,7 @@ namespace TORLATIX.UserControls
                         tb_Attenuation.Text = attenuation.ToString();
                     }
                 }
-                attenuation /= (float)0.01;
+                attenuation = (float)Math.Round(attenuation, 2);
                 if (sharedvariables.ConnectionStatus)
                 {
                     // Parses the text again, so the value sent to the hardware is the one shown in

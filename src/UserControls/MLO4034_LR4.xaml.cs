@@ -274,7 +274,7 @@ namespace TORLATIX.UserControls
                         tb_Attenuation.Text = attenuation.ToString();
                     }
                 }
-                attenuation /= (float)0.01;
+                attenuation = (float)Math.Round(attenuation, 2);
                 if (sharedvariables.ConnectionStatus)
                 {
                     // The value sent to the device is parsed again from the text as it now stands.
