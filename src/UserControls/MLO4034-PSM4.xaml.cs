@@ -748,23 +748,23 @@ namespace TORLATIX.UserControls
         public int GetXFromY(double a, double b, double c, double d, double y)
         {
             int x = 0;
-            int counter = 0;
-            int iterTerm = 4096;
-            double temp = 0;
+            int iteration = 0;
+            int stepSize = 4096;
+            double yCheck = 0;
             do
             {
-                iterTerm /= 2;
+                stepSize /= 2;
                 // The direction of each step depends on the polynomial value from the previous
-                // step. On the first pass temp is 0, so for any y >= 0 the first step goes up to
-                // 2048.
-                if (temp > y)
-                    x -= iterTerm;
+                // step. On the first pass yCheck is 0, so for any y >= 0 the first step goes up
+                // to 2048.
+                if (yCheck > y)
+                    x -= stepSize;
                 else
-                    x += iterTerm;
-                temp = (a * Math.Pow(x, 3) + b * Math.Pow(x, 2) + c * x + d);
-                counter++;
+                    x += stepSize;
+                yCheck = (a * Math.Pow(x, 3) + b * Math.Pow(x, 2) + c * x + d);
+                iteration++;
             }
-            while (Math.Abs(temp - y) >= 0.01 && counter < 20);
+            while (Math.Abs(yCheck - y) >= 0.01 && iteration < 20);
             return x;
         }
 

@@ -326,33 +326,33 @@ namespace TORLATIX.UserControls
         /// Binary search for the 12-bit VOA code whose calibration cubic gives attenuation y. The
         /// step starts at 2048 and halves each pass (2048, 1024, …, 1), so the codes stay in
         /// 0..4095. This assumes the cubic rises with the code. After 12 passes the step is 0 and
-        /// test no longer changes, so the 20-pass limit ends the loop when 0.01 dB is never
+        /// x no longer changes, so the 20-pass limit ends the loop when 0.01 dB is never
         /// reached.
         /// </summary>
         public int GetXFromY(double a, double b, double c, double d, double y)
         {
-            int test = 0;
-            int iter = 0;
-            int x = 4096;
-            double peep = 0;
+            int x = 0;
+            int iteration = 0;
+            int stepSize = 4096;
+            double yCheck = 0;
 
             do
             {
-                x /= 2;
-                // peep is the attenuation of the previous guess. It is 0 on the first pass, so any
-                // y >= 0 starts at code 2048.
-                if (peep > y)
+                stepSize /= 2;
+                // yCheck is the attenuation of the previous guess. It is 0 on the first pass, so
+                // any y >= 0 starts at code 2048.
+                if (yCheck > y)
                 {
-                    test -= x;
+                    x -= stepSize;
                 }
                 else
                 {
-                    test += x;
+                    x += stepSize;
                 }
-                peep = a * Math.Pow(test, 3) + b * Math.Pow(test, 2) + c * test + d;
-                iter++;
-            } while (Math.Abs(peep - y) >= 0.01 && iter < 20) ;
-            return test;
+                yCheck = a * Math.Pow(x, 3) + b * Math.Pow(x, 2) + c * x + d;
+                iteration++;
+            } while (Math.Abs(yCheck - y) >= 0.01 && iteration < 20) ;
+            return x;
         }
 
         /// <summary>

@@ -394,23 +394,23 @@ namespace TORLATIX.UserControls
         public int GetXFromY(double a, double b, double c, double d, double y)
         {
             int x = 0;
-            int n = 0;
-            int flag = 4096;
-            double rb = 0;
+            int iteration = 0;
+            int stepSize = 4096;
+            double yCheck = 0;
             do
             {
-                flag = flag / 2;
-                if (rb > y)
+                stepSize = stepSize / 2;
+                if (yCheck > y)
                 {
-                    x -= flag;
+                    x -= stepSize;
                 }
                 else
                 {
-                    x += flag;
+                    x += stepSize;
                 }
-                rb = a * (Math.Pow(x, 3)) + b * (Math.Pow(x, 2)) + (c * x) + d;
-                n = n + 1;
-            } while (((Math.Abs(rb - y)) >= 0.01) && (n < 20));
+                yCheck = a * (Math.Pow(x, 3)) + b * (Math.Pow(x, 2)) + (c * x) + d;
+                iteration = iteration + 1;
+            } while (((Math.Abs(yCheck - y)) >= 0.01) && (iteration < 20));
             return x;
         }
 
