@@ -95,46 +95,46 @@ namespace TORLATIX.UserControls
         /// </summary>
         public void RefreshDisplay()
         {
-            double tempdata = 0;
+            double pow = 0;
             if (sharedvariables.PowUnit == SharedVariables.PowerUnit.uW)
             {
-                tempdata = sharedvariables.ML4034_Status.Power[0] + sharedvariables.PowerOffset;
+                pow = sharedvariables.ML4034_Status.Power[0] + sharedvariables.PowerOffset;
             }
             else
             {
                 // Power is treated as mW here, so 1 mW gives 0 dBm and 0.5 mW gives about -3.01
                 // dBm.
-                tempdata = 10.0 * Math.Log10(sharedvariables.ML4034_Status.Power[0]) + sharedvariables.PowerOffset;
+                pow = 10.0 * Math.Log10(sharedvariables.ML4034_Status.Power[0]) + sharedvariables.PowerOffset;
             }
 
             // Magnitudes within ±0.001 fall through to scientific notation, so very small values
             // do not display as 0.00.
-            if (tempdata > 0.001 || tempdata < -0.001)
+            if (pow > 0.001 || pow < -0.001)
             {
                 if (sharedvariables.PowUnit == SharedVariables.PowerUnit.uW)
                 {
                     // Values under 1 mW are scaled to µW with no decimals. For example, 0.25
                     // becomes "250" with the unit label "uW". In dBm mode the label is "dBm".
-                    if (tempdata < 1 && tempdata > -1)
+                    if (pow < 1 && pow > -1)
                     {
                         lb_PowerUnit.Content = "uW";
-                        tb_Power.Text = (tempdata * 1000).ToString("0");
+                        tb_Power.Text = (pow * 1000).ToString("0");
                     }
                     else
                     {
                         lb_PowerUnit.Content = "mW";
-                        tb_Power.Text = tempdata.ToString("0.00");
+                        tb_Power.Text = pow.ToString("0.00");
                     }
                 }
                 else
                 {
                     lb_PowerUnit.Content = "dBm";
-                    tb_Power.Text = tempdata.ToString("0.00");
+                    tb_Power.Text = pow.ToString("0.00");
                 }
             }
             else
             {
-                tb_Power.Text = tempdata.ToString("0.00e-0");
+                tb_Power.Text = pow.ToString("0.00e-0");
             }
 
             // Shows the highest of the three board temperatures, with one decimal place.

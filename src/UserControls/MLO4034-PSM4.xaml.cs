@@ -61,16 +61,16 @@ namespace TORLATIX.UserControls
         }
         public bool ReadAttenuation(int ind, ref double attenuation)
         {
-            ushort temp = 0;
-            if (sharedvariables.wrapper.ReadVOAAttenuation((ushort)ind, ref temp))
+            ushort attBits = 0;
+            if (sharedvariables.wrapper.ReadVOAAttenuation((ushort)ind, ref attBits))
             {
                 // Converts the raw VOA reading to attenuation with the same cubic that GetXFromY
                 // inverts. VOACalibPoly[ind] holds the coefficients from the cubic term down:
                 // [0]=x^3, [1]=x^2, [2]=x, [3]=constant. It must be loaded by RefreshAllFromFW
                 // before this call gives meaningful results.
-                attenuation = Math.Pow(temp, 3) * sharedvariables.ML4034_Status.VOACalibPoly[ind][0] +
-                                Math.Pow(temp, 2) * sharedvariables.ML4034_Status.VOACalibPoly[ind][1] +
-                                temp * sharedvariables.ML4034_Status.VOACalibPoly[ind][2] +
+                attenuation = Math.Pow(attBits, 3) * sharedvariables.ML4034_Status.VOACalibPoly[ind][0] +
+                                Math.Pow(attBits, 2) * sharedvariables.ML4034_Status.VOACalibPoly[ind][1] +
+                                attBits * sharedvariables.ML4034_Status.VOACalibPoly[ind][2] +
                                 sharedvariables.ML4034_Status.VOACalibPoly[ind][3];
                 return true;
             }
@@ -706,7 +706,7 @@ namespace TORLATIX.UserControls
         {
             // Turns the requested attenuation into raw VOA bits through the inverse of the
             // calibration cubic. The cast to ushort relies on GetXFromY staying within 0..4095.
-            int indBits = GetXFromY(
+            int attBits = GetXFromY(
                 sharedvariables.ML4034_Status.VOACalibPoly[ind][0],
                 sharedvariables.ML4034_Status.VOACalibPoly[ind][1],
                 sharedvariables.ML4034_Status.VOACalibPoly[ind][2],
@@ -714,10 +714,10 @@ namespace TORLATIX.UserControls
                 att);
             // The cached Attenuation and AttenuationBits are updated only when the device accepts
             // the write, so they always hold the last value the device confirmed.
-            if (sharedvariables.wrapper.SetVOAAttenuation((ushort)ind, (ushort)indBits))
+            if (sharedvariables.wrapper.SetVOAAttenuation((ushort)ind, (ushort)attBits))
             {
                 sharedvariables.ML4034_Status.Attenuation[ind] = att;
-                sharedvariables.ML4034_Status.AttenuationBits[ind] = (short)indBits;
+                sharedvariables.ML4034_Status.AttenuationBits[ind] = (short)attBits;
                 return true;
             }
             else

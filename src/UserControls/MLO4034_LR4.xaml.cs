@@ -73,14 +73,14 @@ namespace TORLATIX.UserControls
         /// <returns>Read was ok?</returns>
         public bool ReadAttenuation(int ind, ref double attenuation)
         {
-            UInt16 att = 0;
-            if (sharedvariables.wrapper.ReadVOAAttenuation((UInt16)ind, ref att))
+            UInt16 att_bits = 0;
+            if (sharedvariables.wrapper.ReadVOAAttenuation((UInt16)ind, ref att_bits))
             {
                 // The coefficients run from the cube term at [0] to the constant at [3]. GetXFromY
                 // takes them in the same order, so the two conversions are inverses of each other.
-                attenuation = Math.Pow(att, 3) * sharedvariables.ML4034_Status.VOACalibPoly[ind][0] +
-                    Math.Pow(att, 2) * sharedvariables.ML4034_Status.VOACalibPoly[ind][1] + 
-                    att * sharedvariables.ML4034_Status.VOACalibPoly[ind][2] +                    
+                attenuation = Math.Pow(att_bits, 3) * sharedvariables.ML4034_Status.VOACalibPoly[ind][0] +
+                    Math.Pow(att_bits, 2) * sharedvariables.ML4034_Status.VOACalibPoly[ind][1] + 
+                    att_bits * sharedvariables.ML4034_Status.VOACalibPoly[ind][2] +                    
                     sharedvariables.ML4034_Status.VOACalibPoly[ind][3];
                 return true;
             }
