@@ -229,7 +229,7 @@ namespace TORLATIX.UserControls
             {
                 // Repeated 0.1 float steps pick up rounding error, so the text can show values
                 // such as 0.3000001.
-                attenuation += (float)0.1;
+                attenuation += 0.1f;
                 if (attenuation > 30) { attenuation = 30; }
                 tb_Attenuation.Text = (attenuation).ToString();
             }
@@ -239,7 +239,7 @@ namespace TORLATIX.UserControls
         {
             if (sharedvariables.ConnectionStatus)
             {
-                attenuation -= (float)0.1;
+                attenuation -= 0.1f;
                 if (attenuation < 0) { attenuation = 0; }
                 tb_Attenuation.Text = (attenuation).ToString();
             }
