@@ -58,7 +58,7 @@ namespace TORLATIX.UserControls
         {
             for (int i = 0; i < 4; i++)
             {
-                // ReadPower stores into Power[i] itself as well as through the ref argument.
+                // ReadPower stores into Power[i] itself and does not write its ref argument.
                 this.ReadPower(i, ref sharedvariables.ML4034_Status.Power[i]);
             }
             this.ReadTemperatures();
