@@ -416,7 +416,6 @@ namespace TORLATIX.UserControls
         {
             int x = 0, iterations = 0, increment = 4096;
             double tmpy = 0;
-            bool calcloop;
             do
             {
                 increment = increment / 2;
@@ -430,8 +429,7 @@ namespace TORLATIX.UserControls
                 }
                 tmpy = a * Math.Pow(x, 3) + b * Math.Pow(x, 2) + c * x + d;
                 iterations++;
-                calcloop = (Math.Abs(tmpy - y) >= 0.01 && iterations < 20);
-            } while (calcloop);
+            } while (Math.Abs(tmpy - y) >= 0.01 && iterations < 20);
 
             return x;
         }
